@@ -23,7 +23,7 @@ public class AppManager : MonoBehaviour
 	private string datetimeFormat = "ddMMyyyyHHMMss";
 
 
-	private string submitURL = "https://www.photo-submit.example/arSubmit.php";
+	public string submitURL = "https://www.photo-submit.example/arSubmit.php";
 	private string imageOrientation;
 	private Transform selectedImageObj;
 	private Quaternion exifTransforPortraitRot;

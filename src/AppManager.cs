@@ -16,11 +16,7 @@ public class AppManager : MonoBehaviour
 {
 	private string appName ="Photo+";
 	private string dateTime = string.Empty;
-	/// <summary>
-	/// MM appears twice, so the minute slot holds the month again; file names within the same
-	/// minute can collide and overwrite each other.
-	/// </summary>
-	private string datetimeFormat = "ddMMyyyyHHMMss";
+	private string datetimeFormat = "ddMMyyyyHHmmss";
 
 
 	public string submitURL = "https://www.photo-submit.example/arSubmit.php";

@@ -107,7 +107,6 @@ namespace UnityEngine
 
     public class Texture2D : Texture
     {
-        byte[] pixels;
         public int width { get; }
         public int height { get; }
 
@@ -119,15 +118,15 @@ namespace UnityEngine
 
         public void Compress(bool highQuality) { }
 
-        /// <summary>The renderer is not rebuilt: what is read from the screen is a blank image.</summary>
-        public void ReadPixels(Rect source, int destX, int destY) => pixels = new byte[width * height * 3];
+        /// <summary>The renderer is not rebuilt: the texture stays a blank image.</summary>
+        public void ReadPixels(Rect source, int destX, int destY) { }
 
         public void Apply() { }
 
         public byte[] EncodeToJPG()
         {
             MemoryStream stream = new MemoryStream();
-            new ImageWriter().WriteJpg(pixels ?? new byte[width * height * 3], width, height, ColorComponents.RedGreenBlue, stream, 75);
+            new ImageWriter().WriteJpg(new byte[width * height * 3], width, height, ColorComponents.RedGreenBlue, stream, 75);
             return stream.ToArray();
         }
     }
@@ -307,18 +306,20 @@ namespace UnityEngine
 
         public AndroidJavaObject(string className) => text = className;
 
+        string CallText(string methodName, object[] args) => text + "." + methodName + "(" + string.Join(", ", args) + ")";
+
         public T Call<T>(string methodName, params object[] args)
         {
-            text += "." + methodName + "(" + string.Join(", ", args) + ")";
+            text = CallText(methodName, args);
             return default;
         }
 
-        public void Call(string methodName, params object[] args) => Console.WriteLine("Device: " + text + "." + methodName + "(" + string.Join(", ", args) + ")");
+        public void Call(string methodName, params object[] args) => Console.WriteLine("Device: " + CallText(methodName, args));
 
         /// <summary>A string field reads as its name; any other is an object named after it.</summary>
         public T GetStatic<T>(string fieldName) => (T)(typeof(T) == typeof(string) ? fieldName : (object)new AndroidJavaObject(text + "." + fieldName));
 
-        public T CallStatic<T>(string methodName, params object[] args) => (T)(object)new AndroidJavaObject(text + "." + methodName + "(" + string.Join(", ", args) + ")");
+        public T CallStatic<T>(string methodName, params object[] args) => (T)(object)new AndroidJavaObject(CallText(methodName, args));
 
         public override string ToString() => text;
     }

@@ -231,7 +231,7 @@ public class AppManager : MonoBehaviour
 		}
 
 		// The string values match the names of ExifLib's orientation enum; "0" means the tag was
-		// absent.
+		// absent, and it and any other value are handled by the image's dimensions.
 		if(imageOrientation == "TopLeft")
 		{
 			Debug.Log ("Image is TopLeft Landscape");
@@ -260,7 +260,7 @@ public class AppManager : MonoBehaviour
 			selectedImageObj.localRotation = exifTransformSelfieLandscapeRot;
 			transformScale = new Vector3(-transformScale.x,-transformScale.y,transformScale.z);
 		}
-		else if(imageOrientation == "0")
+		else
 		{
 			Debug.Log ("Image has no EXIF or EXIF does not have Orientation Info");
 			//check image dimension for orientation
@@ -270,7 +270,7 @@ public class AppManager : MonoBehaviour
 				stampImage.transform.rotation = Quaternion.Euler(new Vector3(0,0,0));
 				selectedImageObj.localRotation = noExifTransformLandscapeRot;
 			}
-			else if(inputTex.width < inputTex.height)
+			else
 			{
 				Debug.Log ("Image is Portrait");
 				stampImage.transform.rotation = Quaternion.Euler(new Vector3(0,0,0));
@@ -620,6 +620,12 @@ public class AppManager : MonoBehaviour
 		AndroidJavaClass unity = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
 		AndroidJavaObject currentActivity = unity.GetStatic<AndroidJavaObject>("currentActivity");
 		currentActivity.Call("sendBroadcast", intentObject);
+		currentActivity.Dispose();
+		unity.Dispose();
+		uriObject.Dispose();
+		uriClass.Dispose();
+		intentObject.Dispose();
+		intentClass.Dispose();
 	}
 	
 	//========================== Data Submission ==============================

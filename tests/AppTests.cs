@@ -99,6 +99,20 @@ public class AppTests
     }
 
     [Fact]
+    public void APhotoWithoutAUsableOrientationKeepsNoTurnFromTheOneBefore()
+    {
+        Load();
+        foreach (string photo in new[] { Jpeg(900, 900), Jpeg(300, 400, 5) })
+        {
+            Tap("SelectGallery", Jpeg(400, 300, 3));
+            Tap("reset");
+            Tap("SelectGallery", photo);
+            Assert.Equal(0, Find("FinalImage").transform.localRotation.eulerAngles.z);
+            Assert.Equal(0, Find("FinalStamp").transform.rotation.eulerAngles.z);
+        }
+    }
+
+    [Fact]
     public void ANonJpegThrowsAndLeavesTheMenu()
     {
         Load();

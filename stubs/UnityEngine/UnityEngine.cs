@@ -300,7 +300,7 @@ namespace UnityEngine
     }
 
     /// <summary>A Java object on the phone: it keeps the calls made on it, and prints the calls that act.</summary>
-    public class AndroidJavaObject
+    public class AndroidJavaObject : IDisposable
     {
         string text;
 
@@ -322,6 +322,8 @@ namespace UnityEngine
         public T CallStatic<T>(string methodName, params object[] args) => (T)(object)new AndroidJavaObject(CallText(methodName, args));
 
         public override string ToString() => text;
+
+        public void Dispose() { }
     }
 
     public class AndroidJavaClass : AndroidJavaObject

@@ -22,15 +22,15 @@ public class AppManager : MonoBehaviour
 	public string submitURL = "https://www.photo-submit.example/arSubmit.php";
 	private string imageOrientation;
 	private Transform selectedImageObj;
-	private Quaternion exifTransforPortraitRot;
-	private Quaternion exifTransforLandscapeRot;
+	private Quaternion exifTransformPortraitRot;
+	private Quaternion exifTransformLandscapeRot;
 	private Quaternion exifTransformSelfiePortraitRot;
 	private Quaternion exifTransformSelfieLandscapeRot;
-	private Quaternion noExifTransformPotraitRot;
+	private Quaternion noExifTransformPortraitRot;
 	private Quaternion noExifTransformLandscapeRot;
-	private Vector3 photoTransform169PotraitScale;
+	private Vector3 photoTransform169PortraitScale;
 	private Vector3 photoTransform169LandscapeScale;
-	private Vector3 photoTransform43PotraitScale;
+	private Vector3 photoTransform43PortraitScale;
 	private Vector3 photoTransform43LandscapeScale;
 
 	public GameObject stickButtonPrefab;
@@ -110,18 +110,18 @@ public class AppManager : MonoBehaviour
 
 		//------------- Init vars -------------------
 		selectedImageObj = GameObject.Find("FinalImage").transform;
-		exifTransforPortraitRot = Quaternion.Euler(new Vector3(0,0,-90));
-		exifTransforLandscapeRot = Quaternion.Euler(new Vector3(0,0,-90));
+		exifTransformPortraitRot = Quaternion.Euler(new Vector3(0,0,-90));
+		exifTransformLandscapeRot = Quaternion.Euler(new Vector3(0,0,-90));
 		exifTransformSelfiePortraitRot = Quaternion.Euler(new Vector3(0,0,-90));
 		exifTransformSelfieLandscapeRot = Quaternion.Euler(new Vector3(0,0,-90));
-		noExifTransformPotraitRot = Quaternion.identity;
+		noExifTransformPortraitRot = Quaternion.identity;
 		noExifTransformLandscapeRot = Quaternion.Euler(new Vector3(0,0,-90));
 
-		photoTransform169PotraitScale = Vector3.one;
+		photoTransform169PortraitScale = Vector3.one;
 		// Roughly 16/9 by 9/16, so a landscape frame drawn under a -90 degree rotation keeps its
 		// proportions.
 		photoTransform169LandscapeScale = new Vector3(1.78f,0.5625f,1);
-		photoTransform43PotraitScale = new Vector3(1.34f,1,1);
+		photoTransform43PortraitScale = new Vector3(1.34f,1,1);
 		photoTransform43LandscapeScale = new Vector3(1.8f,0.75f,1);
 		//-----------------------------------------
 
@@ -212,12 +212,12 @@ public class AppManager : MonoBehaviour
 		if(aspect < 0.57f)
 		{
 			Debug.Log ("Image file is 16:9 Portrait");
-			transformScale = photoTransform169PotraitScale;
+			transformScale = photoTransform169PortraitScale;
 		}
 		else if(aspect < 0.76f)
 		{
 			Debug.Log ("Image file is 4:3 Portrait");
-			transformScale = photoTransform43PotraitScale;
+			transformScale = photoTransform43PortraitScale;
 		}
 		else if(aspect > 1.70f)
 		{
@@ -236,13 +236,13 @@ public class AppManager : MonoBehaviour
 		{
 			Debug.Log ("Image is TopLeft Landscape");
 			stampImage.transform.rotation = Quaternion.Euler(new Vector3(0,0,270));
-			selectedImageObj.localRotation = exifTransforLandscapeRot;
+			selectedImageObj.localRotation = exifTransformLandscapeRot;
 		}
 		else if(imageOrientation == "TopRight")
 		{
 		Debug.Log ("Image is TopRight Portrait");
 			stampImage.transform.rotation = Quaternion.Euler(new Vector3(0,0,0));
-			selectedImageObj.localRotation = exifTransforPortraitRot;
+			selectedImageObj.localRotation = exifTransformPortraitRot;
 		}
 		else if(imageOrientation == "BottomLeft")
 		{
@@ -274,7 +274,7 @@ public class AppManager : MonoBehaviour
 			{
 				Debug.Log ("Image is Portrait");
 				stampImage.transform.rotation = Quaternion.Euler(new Vector3(0,0,0));
-				selectedImageObj.localRotation = noExifTransformPotraitRot;
+				selectedImageObj.localRotation = noExifTransformPortraitRot;
 			}
 		}
 
